@@ -17,6 +17,11 @@ namespace LorriNix.Models {
 		}
 	}
 
+	public class ApplicationDbContext : IdentityDbContext<ApplicationUser> {
+		public ApplicationDbContext() : base("DefaultConnection") {
+		}
+	}
+
 	public class FactorViewModel {
 		public string Purpose { get; set; }
 	}

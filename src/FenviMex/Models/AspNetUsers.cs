@@ -1,0 +1,8 @@
+namespace FenviMex.Models
+{
+    public class AspNetUsers
+    {
+        public string Id { get; set; }
+        public string UserName { get; set; }
+    }
+}
