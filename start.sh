@@ -13,5 +13,5 @@ fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$((port + 1))
 fastcgi=$!
 nginx -c "$run/nginx.conf" &
 nginx=$!
-trap 'kill $fastcgi $nginx 2>/dev/null' EXIT INT TERM
+trap 'kill $fastcgi $nginx 2>/dev/null; rm -rf "$run"' EXIT INT TERM
 wait
