@@ -25,8 +25,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework {
 		public IdentityDbContext(string nameOrConnectionString) : base(nameOrConnectionString) {
 		}
 
-		public virtual DbSet<TUser> Users { get; set; }
-
 		protected override void OnModelCreating(DbModelBuilder modelBuilder) {
 			modelBuilder.Entity<TUser>().ToTable("AspNetUsers");
 		}

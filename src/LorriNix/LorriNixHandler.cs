@@ -39,7 +39,8 @@ namespace LorriNix {
 						break;
 					case "/sync":
 						manager.SyncUsers();
-						if (context.Request.QueryString["usuario"] != null) manager.ResetUserPassword(context.Request.QueryString["usuario"]);
+						var usuario = context.Request.QueryString["usuario"];
+						if (usuario != null) manager.ResetUserPassword(usuario);
 						context.Response.Write("OK");
 						break;
 					default:
@@ -53,9 +54,10 @@ namespace LorriNix {
 			var header = context.Request.Headers["Authorization"];
 			if (header == null || !header.StartsWith("Basic ")) return false;
 			var pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))).Split(new[] { ':' }, 2);
+			if (pair.Length != 2) return false;
 			using (var userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(new ApplicationDbContext()))) {
 				var user = userManager.FindByName(pair[0]);
-				if (user == null || pair.Length != 2 || !userManager.CheckPassword(user, pair[1])) return false;
+				if (user == null || !userManager.CheckPassword(user, pair[1])) return false;
 				context.User = new ClaimsPrincipal(user.GenerateUserIdentityAsync(userManager).Result);
 				return true;
 			}
