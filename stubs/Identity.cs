@@ -1,5 +1,6 @@
 // Stand-in for ASP.NET Identity (its packages are not served here): only the members the site
-// calls. Users live in the AspNetUsers table with salted PBKDF2 password hashes.
+// calls. Users live in the AspNetUsers table with salted PBKDF2 password hashes; a new
+// UserManager, like the library's, takes passwords of 6 characters or more until its validator is set.
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -76,6 +77,7 @@ namespace Microsoft.AspNet.Identity {
 
 		public UserManager(UserStore<TUser> store) {
 			this.store = store;
+			PasswordValidator = new PasswordValidator { RequiredLength = 6 };
 		}
 
 		public PasswordValidator PasswordValidator { get; set; }

@@ -21,6 +21,14 @@ namespace LorriNix.Models {
 
 		private readonly Dictionary<string, string> lookupReferenciaContraseñas = new Dictionary<string, string>();
 
+		private static readonly PasswordValidator validadorPins = new PasswordValidator {
+			RequiredLength = 4,
+			RequireNonLetterOrDigit = false,
+			RequireDigit = true,
+			RequireLowercase = false,
+			RequireUppercase = false,
+		};
+
 		public LorriNixManager() {
 			ctx = new LorriNixEntities();
 		}
@@ -103,13 +111,7 @@ namespace LorriNix.Models {
 			using (var userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(new ApplicationDbContext()))) {
 				cargarUsuariosAndPins();
 
-				userManager.PasswordValidator = new PasswordValidator {
-					RequiredLength = 4,
-					RequireNonLetterOrDigit = false,
-					RequireDigit = true,
-					RequireLowercase = false,
-					RequireUppercase = false,
-				};
+				userManager.PasswordValidator = validadorPins;
 
 				// Keyed by UserName; duplicate user names would make ToDictionary throw.
 				var lookupUsuario = ctx.AspNetUsers.ToDictionary(key => key.UserName, value => value);
@@ -144,6 +146,7 @@ namespace LorriNix.Models {
 			string password;
 			if (lookupReferenciaContraseñas.TryGetValue(loginName, out password)) {
 				using (var userManager = new UserManager<ApplicationUser>(new UserStore<ApplicationUser>(new ApplicationDbContext()))) {
+					userManager.PasswordValidator = validadorPins;
 					// Remove from User table
 					var item = ctx.AspNetUsers.Where(user => user.UserName == loginName).FirstOrDefault();
 					if (item != null) {
