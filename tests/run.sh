@@ -43,6 +43,8 @@ check "reset to the listed PIN" 200 "$(status -u dani:4444 "$url/votar")"
 # vote: one across all active calls; inactive and empty numbers fail; no sign-in is refused
 check "vote" "Su voto ha sido registrado para Huerto escolar, gracias." "$(curl -s -u ana:1111 "$url/votar?proyecto=10")"
 check "second vote in another active call" "Ud. ya ha votado al proyecto Huerto escolar en ésta convocatoria." "$(curl -s -u ana:1111 "$url/votar?proyecto=20")"
+curl -s "$url/sync?usuario=ana" > /dev/null
+check "reset keeps the member's vote" "Ud. ya ha votado al proyecto Huerto escolar en ésta convocatoria." "$(curl -s -u ana:1111 "$url/votar?proyecto=10")"
 check "vote for an inactive project" "$error" "$(curl -s -u beto:2222 "$url/votar?proyecto=30")"
 check "vote with an empty number" "$error" "$(curl -s -u beto:2222 "$url/votar?proyecto=")"
 check "vote without sign-in" 401 "$(status "$url/votar?proyecto=10")"

@@ -154,8 +154,9 @@ namespace LorriNix.Models {
 						ctx.SaveChanges();
 					}
 
-					// Add it again
+					// Add it again, under the same Id so that its votes still count
 					var newUser = new ApplicationUser() { UserName = loginName };
+					if (item != null) newUser.Id = item.Id;
 					userManager.Create(newUser, password);
 				}
 			}
