@@ -40,7 +40,7 @@ check "other password is kept on sync" 200 "$(status -u dani:9999 "$url/votar")"
 curl -s "$url/sync?usuario=dani" > /dev/null
 check "reset to the listed PIN" 200 "$(status -u dani:4444 "$url/votar")"
 
-# vote: one across all active calls; inactive and empty numbers fail; no sign-in is refused
+# vote: one across all active calls, kept over a reset; inactive and empty numbers fail; no sign-in is refused
 check "vote" "Su voto ha sido registrado para Huerto escolar, gracias." "$(curl -s -u ana:1111 "$url/votar?proyecto=10")"
 check "second vote in another active call" "Ud. ya ha votado al proyecto Huerto escolar en ésta convocatoria." "$(curl -s -u ana:1111 "$url/votar?proyecto=20")"
 curl -s "$url/sync?usuario=ana" > /dev/null
