@@ -117,7 +117,7 @@ namespace LorriNix.Models {
 				var lookupUsuario = ctx.AspNetUsers.ToDictionary(key => key.UserName, value => value);
 
 				foreach(var item in lookupReferenciaContraseñas) {
-					FenviMex.Models.AspNetUsers usuario;
+					AspNetUsers usuario;
 					if (!lookupUsuario.TryGetValue(item.Key, out usuario)) {
 						// Create Users and PINs
 						var user = new ApplicationUser() { Email = string.Format("{0}@members.example", item.Key), UserName = item.Key };
@@ -178,7 +178,7 @@ namespace LorriNix.Models {
 			if (File.Exists(fileName)) {
 				var lines = File.ReadAllLines(fileName);
 				Array.ForEach(lines, item => {
-					var pair = item.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+					var pair = item.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 					if (pair != null && pair.Length == 2 && !lookupReferenciaContraseñas.ContainsKey(pair[0])) {
 						lookupReferenciaContraseñas.Add(pair[0], pair[1]);
 					}
