@@ -92,7 +92,7 @@ namespace LorriNix.Models {
 
 				Votacion voto = ctx.Votacion.Include(item => item.Proyecto1).Where(item => item.UserId == userId && listaProyectoOidsActivos.Contains(item.Proyecto)).FirstOrDefault();
 				if (voto != null) return voto.Proyecto1.ProyectoId.GetValueOrDefault();
-        }
+			}
 
 			return 0;
 		}
